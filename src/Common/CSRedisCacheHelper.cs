@@ -141,11 +141,15 @@ namespace Common
                                 ["Values"] = item.Item2
                             };
                             result.Add(message);
-                            //消息确认
-                            redis.XAck(key, group, item.Item1);
                         }
                     }
-                    return JsonSerializer.Serialize(result);
+                    var json = JsonSerializer.Serialize(result);
+                    //消息确认: only once the result is built, so a failure leaves the entries pending
+                    foreach (var item in messages.SelectMany(msg => msg.Item2))
+                    {
+                        redis.XAck(key, group, item.Item1);
+                    }
+                    return json;
                 }
                 return null;
             }
@@ -169,8 +173,6 @@ namespace Common
                         var itemTuple = new List<(string, string)>();
                         foreach (var item in msg.Item2)
                         {
-                            //消息确认
-                            redis.XAck(msg.Item1, group, item.Item1);
                             //结果转换
                             var result = item.Item2;
                             // Values are joined with commas, so a comma inside a value cannot be
@@ -181,15 +183,22 @@ namespace Common
                         }
                         newtuple.Add((msg.Item1, itemTuple.ToArray()));
                     }
+                    foreach (var msg in messages)
+                    {
+                        //消息确认: only once every result is built, so a failure leaves the entries pending
+                        foreach (var item in msg.Item2)
+                        {
+                            redis.XAck(msg.Item1, group, item.Item1);
+                        }
+                    }
                     return newtuple.ToArray();
                 }
-                // This overload returns an empty array rather than null, both when nothing is read
-                // and on failure.
+                // This overload returns an empty array when nothing is read and null on failure.
                 return Array.Empty<(string, (string, string)[])>();
             }
             catch (Exception ex)
             {
-                return Array.Empty<(string, (string, string)[])>();
+                return null;
             }
         }
 

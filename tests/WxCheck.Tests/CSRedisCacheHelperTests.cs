@@ -86,7 +86,7 @@ namespace WxCheck.Tests
         }
 
         [Fact]
-        public void StreamQueueErrorsAnswerFalseNullOrEmpty()
+        public void StreamQueueErrorsAnswerFalseOrNull()
         {
             var key = prefix + "errors";
             CSRedisCacheHelper.XGroupCreate(key, "group");
@@ -96,7 +96,7 @@ namespace WxCheck.Tests
             Assert.Null(CSRedisCacheHelper.XAdd(prefix + "string", ("a", "1")));
 
             Assert.Null(CSRedisCacheHelper.XReadGroup(key, "missing", "consumer", 10));
-            Assert.Empty(CSRedisCacheHelper.XReadGroup("missing", "consumer", 10, 100, (key, ">")));
+            Assert.Null(CSRedisCacheHelper.XReadGroup("missing", "consumer", 10, 100, (key, ">")));
         }
     }
 }
