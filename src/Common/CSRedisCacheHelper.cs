@@ -86,8 +86,7 @@ namespace Common
         /// <param name="key">要判断的key</param>
         public static bool Contains(string key)
         {
-            var Contains = redis.Exists(key);
-            return Contains;
+            return redis.Exists(key);
         }
 
         /// <summary>
@@ -174,10 +173,9 @@ namespace Common
                         foreach (var item in msg.Item2)
                         {
                             //结果转换
-                            var result = item.Item2;
                             // Values are joined with commas, so a comma inside a value cannot be
                             // told apart from a separator.
-                            string resultString = string.Join(",", result);
+                            string resultString = string.Join(",", item.Item2);
                             //消息重组
                             itemTuple.Add((item.Item1, resultString));
                         }
