@@ -1,5 +1,4 @@
 using CSRedis;
-using System.Security.Claims;
 using System.Text.Json;
 
 namespace Common
